@@ -90,11 +90,10 @@ namespace SaveLabelFromCL_Works.Tests {
 		
 		[Fact]
 		public async Task UploadSendsTheSavedBlocksToTheScale() {
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
+			TcpListener listener = Listen();
 			Task<List<byte[]>> scale = Task.Run(() => Stubs.Stubs.Scale(listener));
 			Set("textBoxIPScale", "127.0.0.1");
-			Set("textBoxPortScale", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+			Set("textBoxPortScale", Port(listener).ToString());
 			Click("ButtonTestClick");
 			Choose(WriteLabel(Marker, 1));
 			Assert.Equal("Все прошло успешно.", Answer(DialogResult.OK));
@@ -125,8 +124,7 @@ namespace SaveLabelFromCL_Works.Tests {
 			Assert.Equal("Неверная версия файла.", Answer(DialogResult.OK));
 			
 			Assert.Equal(1, Call("SendLabelPart", Blocks, IPAddress.Loopback, FreePort()));
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
+			TcpListener listener = Listen();
 			Task.Run(() => {
 				using (TcpClient peer = listener.AcceptTcpClient()) {
 					NetworkStream stream = peer.GetStream();
@@ -134,7 +132,7 @@ namespace SaveLabelFromCL_Works.Tests {
 					while (stream.Read(new byte[64], 0, 64) > 0) {}
 				}
 			});
-			Assert.Equal(2, Call("SendLabelPart", Blocks, IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
+			Assert.Equal(2, Call("SendLabelPart", Blocks, IPAddress.Loopback, Port(listener)));
 			listener.Stop();
 		}
 		
@@ -143,9 +141,8 @@ namespace SaveLabelFromCL_Works.Tests {
 		/// message of what it threw.
 		/// </summary>
 		string ReceiveFailure(params string[] blocks) {
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Task.Run(() => Stubs.Stubs.Send("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, blocks));
+			TcpListener listener = Listen();
+			Task.Run(() => Stubs.Stubs.Send("127.0.0.1", Port(listener), blocks));
 			using (TcpClient client = listener.AcceptTcpClient()) {
 				listener.Stop();
 				return Assert.Throws<TargetInvocationException>(() => Call("SaveLabelFromTcp", client)).InnerException.Message;
@@ -236,10 +233,19 @@ namespace SaveLabelFromCL_Works.Tests {
 			return path;
 		}
 		
+		static TcpListener Listen() {
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			return listener;
+		}
+		
+		static int Port(TcpListener listener) {
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+		
 		static int FreePort() {
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			TcpListener probe = Listen();
+			int port = Port(probe);
 			probe.Stop();
 			return port;
 		}
