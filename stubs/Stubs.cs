@@ -48,6 +48,13 @@ namespace Stubs {
 			return ms.ToArray();
 		}
 		
+		/// <summary>
+		/// The block that the label editor sends for a LETTER:TEXT argument.
+		/// </summary>
+		public static byte[] Block(string block) {
+			return Frame((byte)'W', (byte)block[0], 0, Encoding.ASCII.GetBytes(block.Substring(2)));
+		}
+		
 		static byte Checksum(byte[] bytes, int end) {
 			int sum = 0;
 			for (int i = 2; i < end; i++)
@@ -65,7 +72,7 @@ namespace Stubs {
 				BinaryReader rd = new BinaryReader(stream);
 				foreach (string block in blocks) {
 					byte letter = (byte)block[0];
-					byte[] frame = Frame((byte)'W', letter, 0, Encoding.ASCII.GetBytes(block.Substring(2)));
+					byte[] frame = Block(block);
 					stream.Write(frame, 0, frame.Length);
 					byte[] reply = rd.ReadBytes(17);
 					bool ok = reply.Length == 17 && reply[0] == 0x47 && reply[1] == letter && reply[16] == 13 && reply[15] == Checksum(reply, 15);

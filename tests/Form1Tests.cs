@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -21,7 +20,7 @@ namespace SaveLabelFromCL_Works.Tests {
 		const string Marker = "PribeVanLabelFormatCL-J";
 		const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 		static readonly string[] Letters = { "A:FIRST-BLOCK", "J:SECOND-BLOCK", "J:THIRD" };
-		static readonly List<byte[]> Blocks = Letters.Select(block => Stubs.Stubs.Frame((byte)'W', (byte)block[0], 0, Encoding.ASCII.GetBytes(block.Substring(2)))).ToList();
+		static readonly List<byte[]> Blocks = Letters.Select(Stubs.Stubs.Block).ToList();
 		readonly Thread ui;
 		readonly Form1 form;
 		
