@@ -19,7 +19,7 @@ namespace SaveLabelFromCL_Works {
 		private volatile bool bStarted = false;
 		/// <summary>
 		/// Set by the UI to ask the listen loop to quit. The loop clears it on exit, which is how
-		/// the UI sees that the stop took effect.
+		/// the UI sees that the stop took effect; when it did not, the UI clears it itself.
 		/// </summary>
 		private volatile bool bEndServer = false;
 		private System.Threading.Thread threadServer = null;
@@ -79,6 +79,7 @@ namespace SaveLabelFromCL_Works {
 						SetTextBegin();
 					}
 					else {
+						bEndServer = false;
 						MessageBox.Show("Не удалось остановить сервер, возможно открыть диалог сохранения!");
 					}
 				}
@@ -104,8 +105,8 @@ namespace SaveLabelFromCL_Works {
 			int nport;
 			
 			try {
-				ip = System.Net.IPAddress.Parse(textBoxIP1.Text + textBoxIP2.Text);
-				nport = int.Parse(textBoxPort.Text);
+				ip = System.Net.IPAddress.Parse((string)this.Invoke(new Func<string>(() => textBoxIP1.Text + textBoxIP2.Text)));
+				nport = ushort.Parse((string)this.Invoke(new Func<string>(() => textBoxPort.Text)));
 			} catch(FormatException e) {
 				MessageBox.Show("Проверьте введенные данные.\n\n" + e.ToString());
 				return;
@@ -128,7 +129,14 @@ namespace SaveLabelFromCL_Works {
 			// Polls for up to 150 s instead of blocking, so a stop request can be seen.
 			while(DateTime.Now.Subtract(dt).TotalMilliseconds < 150 * 1000) {
 				if (server.Pending()) {
-					SaveLabelFromTcp(server.AcceptTcpClient());
+					try {
+						using(System.Net.Sockets.TcpClient client = server.AcceptTcpClient())
+							SaveLabelFromTcp(client);
+					} catch(Exception e) {
+						MessageBox.Show("Ошибка получения этикетки.\n\n" + e.ToString());
+					}
+					bStarted = false;
+					SetTextBegin();
 					break;
 				}
 				else if (bEndServer) {
@@ -174,7 +182,7 @@ namespace SaveLabelFromCL_Works {
 				wrHeader.Write(0U);
 				wrHeader.Write((byte)44);
 				
-				if (header[0] != 0x57 || (header[1] != 0x41 && header[1] != 0x4A) || rd.ReadUInt32() != 0 || rd.ReadByte() != 44)
+				if (header.Length < 2 || header[0] != 0x57 || (header[1] != 0x41 && header[1] != 0x4A) || rd.ReadUInt32() != 0 || rd.ReadByte() != 44)
 					throw new Exception("Error format label 1!");
 				
 				ushort length = rd.ReadUInt16();
@@ -187,7 +195,7 @@ namespace SaveLabelFromCL_Works {
 				wrHeader.Write(data);
 				wrHeader.Write(end);
 				
-				if (end[2] != 13)
+				if (end.Length < 3 || end[2] != 13)
 					throw new Exception("Error format label 2!");
 				
 				wrHeader.Flush();
@@ -249,7 +257,7 @@ namespace SaveLabelFromCL_Works {
 			// The layout is a length-prefixed marker string, Int32 version 1, Int32 block count,
 			// then an Int32 length and the bytes for each block. ButtonTestClick reads it back in
 			// this order.
-			using(System.IO.Stream outfile = System.IO.File.OpenWrite(dlg.FileName))
+			using(System.IO.Stream outfile = System.IO.File.Create(dlg.FileName))
 			using(System.IO.BinaryWriter wr = new System.IO.BinaryWriter(outfile)) {
 				wr.Write("PribeVanLabelFormatCL-J");
 				wr.Write(1); // Format version 1.0 etc.

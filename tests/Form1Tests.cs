@@ -53,16 +53,7 @@ namespace SaveLabelFromCL_Works.Tests {
 			int port = FreePort();
 			Set("textBoxPort", port.ToString());
 			Click("ButtonWaitLabelClick");
-			bool repliesOk = false;
-			WaitFor(() => {
-				try {
-					repliesOk = Stubs.Stubs.Send("127.0.1.1", port, Letters);
-					return true;
-				} catch (SocketException) {
-					return false;
-				}
-			});
-			Assert.True(repliesOk);
+			Assert.True(SendWhenListening(port, Letters));
 			string path = TempLabel();
 			Choose(path);
 			WaitFor(() => Text("buttonWaitLabel") == "Получить и сохранить");
@@ -105,8 +96,12 @@ namespace SaveLabelFromCL_Works.Tests {
 			Set("textBoxIP2", "0.1.x");
 			Click("ButtonWaitLabelClick");
 			Assert.StartsWith("Проверьте введенные данные.", Answer(DialogResult.OK));
-			Assert.Equal("Error format label 1!", ReceiveFailure("B:WRONG-HEADER"));
-			Assert.Equal("Read fail, bad length", ReceiveFailure("A:ONLY-BLOCK"));
+			Set("textBoxIP2", "0.1.1");
+			Set("textBoxPort", "70000");
+			Click("ButtonWaitLabelClick");
+			Assert.StartsWith("Ошибка получения этикетки.", Answer(DialogResult.OK));
+			Assert.Contains("Error format label 1!", ReceiveFailure("B:WRONG-HEADER"));
+			Assert.Contains("Read fail, bad length", ReceiveFailure("A:ONLY-BLOCK"));
 		}
 		
 		[Fact]
@@ -136,16 +131,33 @@ namespace SaveLabelFromCL_Works.Tests {
 		}
 		
 		/// <summary>
-		/// Runs SaveLabelFromTcp on this thread for blocks from the editor stand-in and returns the
-		/// message of what it threw.
+		/// Listens through the button for blocks from the editor stand-in, returns the message that
+		/// the program shows and checks that it stopped listening.
 		/// </summary>
 		string ReceiveFailure(params string[] blocks) {
-			TcpListener listener = Listen();
-			Task.Run(() => Stubs.Stubs.Send("127.0.0.1", Port(listener), blocks));
-			using (TcpClient client = listener.AcceptTcpClient()) {
-				listener.Stop();
-				return Assert.Throws<TargetInvocationException>(() => Call("SaveLabelFromTcp", client)).InnerException.Message;
-			}
+			int port = FreePort();
+			Set("textBoxPort", port.ToString());
+			Click("ButtonWaitLabelClick");
+			Task.Run(() => SendWhenListening(port, blocks));
+			string text = Answer(DialogResult.OK);
+			WaitFor(() => Binds("127.0.1.1", port));
+			return text;
+		}
+		
+		/// <summary>
+		/// Sends the blocks as the label editor once the program listens on 127.0.1.1:port.
+		/// </summary>
+		static bool SendWhenListening(int port, params string[] blocks) {
+			bool repliesOk = false;
+			WaitFor(() => {
+				try {
+					repliesOk = Stubs.Stubs.Send("127.0.1.1", port, blocks);
+					return true;
+				} catch (SocketException) {
+					return false;
+				}
+			});
+			return repliesOk;
 		}
 		
 		object Call(string method, params object[] args) {
