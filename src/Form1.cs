@@ -269,10 +269,6 @@ namespace SaveLabelFromCL_Works {
 					wr.Write(labelList[i]);
 				}
 			}
-			
-			SetTextBegin();
-			bStarted = false;
-			
 		}
 		
 		void ButtonTestClick(object sender, EventArgs e) {
