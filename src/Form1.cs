@@ -224,13 +224,13 @@ namespace SaveLabelFromCL_Works {
 				byte[] buffer = msHeader.ToArray();
 				// The sum skips the first two bytes and is taken modulo 256. Adding it and the
 				// closing 13 makes the reply 17 bytes long.
-				int charcksum = buffer[2];
+				int checksum = buffer[2];
 				for(i=3; i<buffer.Length; i++)
-					charcksum += buffer[i];
+					checksum += buffer[i];
 				
-				charcksum %= 256;
+				checksum %= 256;
 				
-				wrHeader.Write((byte)charcksum);
+				wrHeader.Write((byte)checksum);
 				wrHeader.Write((byte)13);
 				
 				wrHeader.Flush();
