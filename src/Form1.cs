@@ -366,8 +366,7 @@ namespace SaveLabelFromCL_Works {
 									ns.Read(check_accept, i, 1);
 									break;
 								} catch(Exception e) {
-									DateTime dt2 = DateTime.Now;
-									if (dt2.Subtract(dt).TotalMilliseconds > 5 * 1000)
+									if (DateTime.Now.Subtract(dt).TotalMilliseconds > 5 * 1000)
 										throw e;
 								}
 							}
